@@ -1,0 +1,7 @@
+using System.Windows;
+namespace PCAudioMixer
+{
+    public partial class App : Application
+    {
+    }
+}
