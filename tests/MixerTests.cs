@@ -15,13 +15,16 @@ namespace PCAudioMixer.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         readonly StringBuilder output = new StringBuilder();
+        readonly TextWriter writer;
         readonly TextWriter console = Console.Out;
         readonly PCAudioMixerInterface mixer = new PCAudioMixerInterface();
 
         public MixerTests()
         {
             Directory.CreateDirectory(dir);
-            Console.SetOut(TextWriter.Synchronized(new StringWriter(output)));
+            // The synchronized writer locks itself, so Count takes the same lock to read.
+            writer = TextWriter.Synchronized(new StringWriter(output));
+            Console.SetOut(writer);
         }
 
         public void Dispose()
@@ -49,7 +52,7 @@ namespace PCAudioMixer.Tests
 
         int Count(string text)
         {
-            lock (output)
+            lock (writer)
             {
                 return output.ToString().Split('\n').Count(line => line.Contains(text));
             }
