@@ -379,13 +379,14 @@ namespace PCAudioMixer
                     Object content = center.Content;
                     Point lp = center.TranslatePoint(new Point(0, 0), AMCanvas);
                     // A clip is taken to cover the 30-pixel band below its top edge, which matches
-                    // the fixed clip height of 30. A y that lies exactly on a clip's top or bottom
-                    // edge is not treated as an overlap.
-                    if (yPos > lp.Y && yPos < (lp.Y + 30))
+                    // the fixed clip height of 30. The new clip overlaps when its own band meets
+                    // that band; bands that only touch are not treated as an overlap.
+                    if (yPos > lp.Y - 30 && yPos < (lp.Y + 30))
                     {
                         // The position moves down one clip height, so a drop at y = 40 onto a clip
-                        // whose top is at 25 becomes y = 70.
-                        yPos = yPos + 30;
+                        // whose top is at 25 becomes y = 70. A drop at or above that top goes just
+                        // below the clip, at y = 55.
+                        yPos = Math.Max(yPos, lp.Y) + 30;
                         return yPos;
                     }
                 }
@@ -672,7 +673,7 @@ namespace PCAudioMixer
         {
             // Restart puts the marker back to the start in step with the player. The running timer
             // keeps moving it from there.
-            visualtimeLineLeft = 0;
+            visualtimeLineLeft = -7;
             pcAudioMixerInterface.restart();
         }
 

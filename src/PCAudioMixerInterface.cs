@@ -28,6 +28,7 @@ namespace PCAudioMixer
             IWMPMedia m_playerMedia = m_player.newMedia(audioFileName);
             duration = m_playerMedia.duration;
             m_player.stop();
+            m_player.close();
             return duration;
         }
 
@@ -68,12 +69,12 @@ namespace PCAudioMixer
         void PCPlay(object audioDetails)
         {
             PCAudioDetails audd = (PCAudioDetails)audioDetails;
+            // Assigning URL is what starts playback on the timer's thread.
+            audd.m_player.URL = audd.fileName;
             if (audd.startFrom > 0)
             {
                 audd.m_player.currentPosition = audd.startFrom;
             }
-            // Assigning URL is what starts playback on the timer's thread.
-            audd.m_player.URL = audd.fileName;
         }
         public void changeVolume(int vol)
         {

@@ -83,7 +83,8 @@ namespace PCAudioMixer.Tests
             Stopwatch clock = Stopwatch.StartNew();
             mixer.play();
             WaitFor("playing " + a + " from 0 s at volume 40");
-            WaitFor("playing " + c + " from 3 s at volume 80");
+            WaitFor("playing " + c + " from 0 s at volume 80");
+            WaitFor(c + " seeks to 3 s");
             Assert.True(clock.ElapsedMilliseconds < 500);
             Assert.Equal(0, Count("playing " + b));
             WaitFor("playing " + b + " from 0 s at volume 60");

@@ -1,5 +1,6 @@
 // Stand-in for Windows Media Player's COM interop (WMPLib): there is no sound device here, so
-// playback is one console line. Only the members that PCAudioMixerInterface calls are here.
+// playing, seeking and closing each write a console line. Only the members that
+// PCAudioMixerInterface calls are here.
 using System;
 
 namespace WMPLib
@@ -20,10 +21,23 @@ namespace WMPLib
     public class WindowsMediaPlayerClass
     {
         private string url = "";
+        private double position;
 
         public int volume { get; set; }
 
-        public double currentPosition { get; set; }
+        /// <summary>
+        /// A seek in the open media writes a line; with no media open it is lost when a URL opens.
+        /// </summary>
+        public double currentPosition
+        {
+            get { return position; }
+            set
+            {
+                position = value;
+                if (url != "")
+                    Console.WriteLine("WMPLib: {0} seeks to {1} s", url, position);
+            }
+        }
 
         /// <summary>
         /// Reads the file's length with TagLibSharp, so a missing or unreadable file throws.
@@ -37,7 +51,7 @@ namespace WMPLib
         }
 
         /// <summary>
-        /// Setting the URL starts playback from currentPosition.
+        /// Setting the URL opens the media and plays it from the start.
         /// </summary>
         public string URL
         {
@@ -45,13 +59,14 @@ namespace WMPLib
             set
             {
                 url = value;
+                position = 0;
                 Console.WriteLine("WMPLib: playing {0} from {1} s at volume {2}", url, currentPosition, volume);
             }
         }
 
         public void stop()
         {
-            currentPosition = 0;
+            position = 0;
         }
 
         public void close()
