@@ -23,12 +23,10 @@ namespace PCAudioMixer
         /// </summary>
         public double getDuration(string audioFileName)
         {
-            double duration = 0;
-            WindowsMediaPlayerClass m_player = new WindowsMediaPlayerClass();
-            IWMPMedia m_playerMedia = m_player.newMedia(audioFileName);
-            duration = m_playerMedia.duration;
-            m_player.stop();
-            m_player.close();
+            WindowsMediaPlayerClass player = new WindowsMediaPlayerClass();
+            double duration = player.newMedia(audioFileName).duration;
+            player.stop();
+            player.close();
             return duration;
         }
 
@@ -59,21 +57,19 @@ namespace PCAudioMixer
         {
             foreach (PCAudioDetails elem in this.m_audioDetails)
             {
-                TimerCallback tm = new TimerCallback(PCPlay);
-                // Fires once after startSeconds * 1000 ms, because a period of -1 means no repeat.
-                // The timer is kept on the track so it lives until it fires.
-                Timer timer = new Timer(tm, elem, elem.startSeconds * 1000, -1);
-                elem.timer = timer;
+                // Fires once after startSeconds * 1000 ms, because an infinite period means no
+                // repeat. The timer is kept on the track so it lives until it fires.
+                elem.timer = new Timer(PCPlay, elem, elem.startSeconds * 1000, Timeout.Infinite);
             }
         }
         void PCPlay(object audioDetails)
         {
-            PCAudioDetails audd = (PCAudioDetails)audioDetails;
+            PCAudioDetails elem = (PCAudioDetails)audioDetails;
             // Assigning URL is what starts playback on the timer's thread.
-            audd.m_player.URL = audd.fileName;
-            if (audd.startFrom > 0)
+            elem.m_player.URL = elem.fileName;
+            if (elem.startFrom > 0)
             {
-                audd.m_player.currentPosition = audd.startFrom;
+                elem.m_player.currentPosition = elem.startFrom;
             }
         }
         public void changeVolume(int vol)
