@@ -111,25 +111,25 @@ namespace PCAudioMixer
                 _visualtimeLine = new DockPanel(); _visualtimeLine.Background = new SolidColorBrush(Colors.Transparent);
                 Canvas.SetLeft(_visualtimeLine, -8);
                 
-                PointCollection uTPointTemp = new PointCollection(3);
-                uTPointTemp.Add(new System.Windows.Point(0, 0));
-                uTPointTemp.Add(new System.Windows.Point(16, 0));
-                uTPointTemp.Add(new System.Windows.Point(8, 8));
+                PointCollection upperPoints = new PointCollection(3);
+                upperPoints.Add(new System.Windows.Point(0, 0));
+                upperPoints.Add(new System.Windows.Point(16, 0));
+                upperPoints.Add(new System.Windows.Point(8, 8));
 
-                var topTrangle = new Polygon() { Name = "uperTriangle", Points = uTPointTemp, Fill = new SolidColorBrush(Color.FromArgb(255, 180,1, 101)) };
-                DockPanel.SetDock(topTrangle, Dock.Top);
-                _visualtimeLine.Children.Add(topTrangle);
+                var upperTriangle = new Polygon() { Name = "uperTriangle", Points = upperPoints, Fill = new SolidColorBrush(Color.FromArgb(255, 180,1, 101)) };
+                DockPanel.SetDock(upperTriangle, Dock.Top);
+                _visualtimeLine.Children.Add(upperTriangle);
                 
-                var leftLine = new System.Windows.Shapes.Rectangle { Name = "visualTimeLineRect", Width = 2, Height = 20, Fill = new SolidColorBrush(Color.FromArgb(255, 180, 1, 101)) };
-                DockPanel.SetDock(leftLine, Dock.Top);
-                _visualtimeLine.Children.Add(leftLine);
+                var line = new System.Windows.Shapes.Rectangle { Name = "visualTimeLineRect", Width = 2, Height = 20, Fill = new SolidColorBrush(Color.FromArgb(255, 180, 1, 101)) };
+                DockPanel.SetDock(line, Dock.Top);
+                _visualtimeLine.Children.Add(line);
 
-                PointCollection lTPointTemp = new PointCollection(3);
-                lTPointTemp.Add(new System.Windows.Point(8, 0));
-                lTPointTemp.Add(new System.Windows.Point(16, 8));
-                lTPointTemp.Add(new System.Windows.Point(0, 8));
+                PointCollection lowerPoints = new PointCollection(3);
+                lowerPoints.Add(new System.Windows.Point(8, 0));
+                lowerPoints.Add(new System.Windows.Point(16, 8));
+                lowerPoints.Add(new System.Windows.Point(0, 8));
 
-                var lowerTriangle = new Polygon() { Name = "lowerTriangle", Points = lTPointTemp, Fill = new SolidColorBrush(Color.FromArgb(255, 180, 1, 101)) };
+                var lowerTriangle = new Polygon() { Name = "lowerTriangle", Points = lowerPoints, Fill = new SolidColorBrush(Color.FromArgb(255, 180, 1, 101)) };
                 DockPanel.SetDock(lowerTriangle, Dock.Bottom);
                 _visualtimeLine.Children.Add(lowerTriangle);
                 return _visualtimeLine;
@@ -209,21 +209,21 @@ namespace PCAudioMixer
                     string fileName = System.IO.Path.GetFileName(AMFilePath);
                     try
                     {
-                        bool flag = false;
+                        bool exists = false;
                         // Duplicates are found by file name alone, so the same name in two
                         // different folders counts as a duplicate and that file is skipped.
                         foreach (ListViewItem item in lstParent.Items)
                         {
-                            AMButton center = item.Content as AMButton;
-                            if (System.IO.Path.GetFileName(center.fileFullName) == fileName)
+                            AMButton button = item.Content as AMButton;
+                            if (System.IO.Path.GetFileName(button.fileFullName) == fileName)
                             {
-                                flag = true;
+                                exists = true;
                                 PCMessageBox.ShowPCMessage(fileName + "\nFile already exists");
                                 break;
                                 
                             }
                         }
-                        if (flag)
+                        if (exists)
                             continue;
                     }
                     catch (Exception ex)
@@ -259,8 +259,8 @@ namespace PCAudioMixer
             imageSource.BeginInit();
             imageSource.StreamSource = imageStream;
             imageSource.EndInit();
-            ImageBrush ellipseFill = new ImageBrush();
-            ellipseFill.ImageSource = imageSource;
+            ImageBrush iconFill = new ImageBrush();
+            iconFill.ImageSource = imageSource;
             newAM.BorderThickness = new Thickness(0);
             newAM.ToolTip = newputtext;
 
@@ -270,7 +270,7 @@ namespace PCAudioMixer
             {
                 Width = 30,
                 Height = 30,
-                Fill = ellipseFill
+                Fill = iconFill
             });
             TextBlock newText = new TextBlock();
             newText.Text = audioFileName;
@@ -302,11 +302,11 @@ namespace PCAudioMixer
                 {
                     foreach (ListViewItem item in lstParent.Items)
                     {
-                        AMButton center = item.Content as AMButton;
+                        AMButton button = item.Content as AMButton;
                         // The item to remove is the one whose button has keyboard focus. Returning
                         // right after the removal also keeps the collection from being changed
                         // while the loop still runs over it.
-                        if (center.IsFocused)
+                        if (button.IsFocused)
                         {
                             lstParent.Items.Remove(item);
                             count--;
@@ -373,11 +373,11 @@ namespace PCAudioMixer
         {
             foreach (UIElement elem in AMCanvas.Children)
             {
-                AMButton center = elem as AMButton;
-                if (center != null)
+                AMButton button = elem as AMButton;
+                if (button != null)
                 {
-                    Object content = center.Content;
-                    Point lp = center.TranslatePoint(new Point(0, 0), AMCanvas);
+                    Object content = button.Content;
+                    Point lp = button.TranslatePoint(new Point(0, 0), AMCanvas);
                     // A clip is taken to cover the 30-pixel band below its top edge, which matches
                     // the fixed clip height of 30. The new clip overlaps when its own band meets
                     // that band; bands that only touch are not treated as an overlap.
@@ -403,13 +403,13 @@ namespace PCAudioMixer
                 // the drop raises it to 2, and any later drop is ignored until the button is
                 // pressed again. A drop that arrives with the counter already past 1 adds nothing
                 // to the canvas.
-                if (count1 > 1)
+                if (dropCount > 1)
                     return;
                 try
                 {                
-                    count1++;
-                    contact = e.Data.GetData("MyFormat") as ListViewItem;
-                    AMButton elem = contact.Content as AMButton;
+                    dropCount++;
+                    draggedItem = e.Data.GetData("MyFormat") as ListViewItem;
+                    AMButton elem = draggedItem.Content as AMButton;
                     AMButton newAM = new AMButton();
                     try
                     {
@@ -421,15 +421,15 @@ namespace PCAudioMixer
                         newAM.fileFullName = elem.fileFullName;
                         newAM.Height = 30;
                         newAM.Width = 180;
-                        newAM.Name = "bTemp" + count1.ToString();
+                        newAM.Name = "bTemp" + dropCount.ToString();
                         Stream imageStream = new MemoryStream();
                         Properties.Resources.musicIcon.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
                         BitmapImage imageSource = new BitmapImage();
                         imageSource.BeginInit();
                         imageSource.StreamSource = imageStream;
                         imageSource.EndInit();
-                        ImageBrush ellipseFill = new ImageBrush();
-                        ellipseFill.ImageSource = imageSource;
+                        ImageBrush iconFill = new ImageBrush();
+                        iconFill.ImageSource = imageSource;
                         newAM.BorderThickness = new Thickness(0);
                         newAM.ToolTip = System.IO.Path.GetFileName(elem.fileFullName);
 
@@ -439,7 +439,7 @@ namespace PCAudioMixer
                         {
                             Width = 30,
                             Height = 30,
-                            Fill = ellipseFill
+                            Fill = iconFill
                         });
                         TextBlock newText = new TextBlock();
                         newText.Text = System.IO.Path.GetFileName(elem.fileFullName);
@@ -480,9 +480,9 @@ namespace PCAudioMixer
                     Canvas newC = sender as Canvas;
                     newC.Children.Add(newAM);
                 }
-                catch (Exception webEx)
+                catch (Exception ex)
                 {
-                    Logger.Write(webEx.Message);
+                    Logger.Write(ex.Message);
                     
                 }
             }
@@ -498,31 +498,31 @@ namespace PCAudioMixer
             }
         }
 
-        private int count1 = 0;
+        private int dropCount = 0;
         private System.Threading.Timer visualiseTimeLinetimer;
 
         private void LV_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // A new press on the library re-arms the drop handler, which accepts a drop only while
             // this counter is 1.
-            count1 = 1;
+            dropCount = 1;
             startPoint = e.GetPosition(null);
         }
 
         private void LV_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-                count1 = 0;
+                dropCount = 0;
         }
 
         
 
-        private ListViewItem contact = null;
+        private ListViewItem draggedItem = null;
 
         /// <summary>
         /// This walks up the visual tree from the start element and returns the first node of type
         /// T. It returns null when nothing up to the root matches.
         /// </summary>
-        private static T FindAnchestor<T>(DependencyObject current) where T : DependencyObject
+        private static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
         {
             do
             {
@@ -549,19 +549,19 @@ namespace PCAudioMixer
             // threshold.
             if (e.LeftButton == MouseButtonState.Pressed && Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance)
             {
-                ListViewItem control = FindAnchestor<ListViewItem>((DependencyObject)e.OriginalSource);
+                ListViewItem control = FindAncestor<ListViewItem>((DependencyObject)e.OriginalSource);
                 if (control == null)
                 {
                     return;
                 }
-                contact = control;
+                draggedItem = control;
                 // A move that is mostly vertical, more than half an item height, is left to the
                 // list for selection and does not start a drag.
                 if (Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance + (control.Height / 2))
                 {
                     return;
                 }
-                DataObject dataObject = new DataObject("MyFormat", contact);
+                DataObject dataObject = new DataObject("MyFormat", draggedItem);
                 try
                 {
                     DragDrop.DoDragDrop(control, dataObject, DragDropEffects.Move);
@@ -646,10 +646,10 @@ namespace PCAudioMixer
             myVisualBrush.ViewportUnits = BrushMappingMode.Absolute;
             myVisualBrush.TileMode = TileMode.Tile;
             myVisualBrush.Stretch = Stretch.Fill;
-            Grid detailsGrid1 = new Grid();
-            detailsGrid1.Width = AMCanvas.ActualWidth;
-            detailsGrid1.Height = AMCanvas.ActualHeight;
-            detailsGrid1.Children.Add(new System.Windows.Shapes.Rectangle()
+            Grid tileGrid = new Grid();
+            tileGrid.Width = AMCanvas.ActualWidth;
+            tileGrid.Height = AMCanvas.ActualHeight;
+            tileGrid.Children.Add(new System.Windows.Shapes.Rectangle()
             {
                 Width = 1,
                 Height = 0.03,
@@ -657,7 +657,7 @@ namespace PCAudioMixer
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                 VerticalAlignment = System.Windows.VerticalAlignment.Top
             });
-            detailsGrid1.Children.Add(new System.Windows.Shapes.Rectangle()
+            tileGrid.Children.Add(new System.Windows.Shapes.Rectangle()
             {
                 Height = 1,
                 Width = 0.03,
@@ -665,7 +665,7 @@ namespace PCAudioMixer
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                 VerticalAlignment = System.Windows.VerticalAlignment.Top
             });
-            myVisualBrush.Visual = detailsGrid1;
+            myVisualBrush.Visual = tileGrid;
             this.AMCanvas.Background = myVisualBrush;
         }
 
@@ -683,13 +683,13 @@ namespace PCAudioMixer
             {
                 System.IO.Stream bs1 = new System.IO.MemoryStream();
                 Properties.Resources.Stop.Save(bs1, System.Drawing.Imaging.ImageFormat.Png);
-                System.Windows.Media.Imaging.BitmapImage image1 = new System.Windows.Media.Imaging.BitmapImage();
-                image1.BeginInit();
-                image1.StreamSource = bs1;
-                image1.EndInit();
-                System.Windows.Media.ImageBrush playImg = new System.Windows.Media.ImageBrush();
-                playImg.ImageSource = image1;
-                btnStartStop.Background = playImg;
+                System.Windows.Media.Imaging.BitmapImage image = new System.Windows.Media.Imaging.BitmapImage();
+                image.BeginInit();
+                image.StreamSource = bs1;
+                image.EndInit();
+                System.Windows.Media.ImageBrush stopImg = new System.Windows.Media.ImageBrush();
+                stopImg.ImageSource = image;
+                btnStartStop.Background = stopImg;
                 btnStartStop.ToolTip = "Stop";
                 PlayAudio();
                 // Moving clips is turned off while audio plays, so clip positions cannot drift
@@ -741,7 +741,7 @@ namespace PCAudioMixer
             {
                 if (elem is AMButton)
                 {
-                    AMButton center = elem as AMButton;
+                    AMButton button = elem as AMButton;
                     Point location = getUILocation(elem, AMCanvas);
                     // The start offset passed to the player is the clip's horizontal pixel
                     // position, which uses the same pixel-per-unit scale as the clip width. For
@@ -749,7 +749,7 @@ namespace PCAudioMixer
                     int startPosition = (int)Math.Round(location.X, MidpointRounding.AwayFromZero);
                     // Each clip is added with the slider's volume at the moment play starts. Later
                     // slider moves go through changeVolume instead.
-                    pcAudioMixerInterface.AddMedia(center.fileFullName, startPosition, Convert.ToInt32(VolumeControl.Value));
+                    pcAudioMixerInterface.AddMedia(button.fileFullName, startPosition, Convert.ToInt32(VolumeControl.Value));
                     hasAudio = true;
                 }
             }
@@ -869,7 +869,7 @@ namespace PCAudioMixer
                 layer.Remove(_overlayElement);
                 if (!cancelled)
                 {
-                    AMButton sourceItem = FindAnchestor<AMButton>(_originalElement);
+                    AMButton sourceItem = FindAncestor<AMButton>(_originalElement);
                     // The new position is the position before the drag plus the offset of the
                     // mouse from where it was pressed.
                     Canvas.SetTop(sourceItem, _originalTop + _overlayElement.TopOffset);
@@ -902,14 +902,14 @@ namespace PCAudioMixer
         // 8 Instantiate the adorner when the drag begins.
         void DragStarted()
         {
-            AMButton center = FindAnchestor<AMButton>(_originalElement);
+            AMButton button = FindAncestor<AMButton>(_originalElement);
             // Presses on anything that is not inside an AMButton, such as the ruler or the marker,
             // never start a drag.
-            if (center != null)
+            if (button != null)
             {
                 _isDragging = true;
-                _originalLeft = Canvas.GetLeft(center);
-                _originalTop = Canvas.GetTop(center);
+                _originalLeft = Canvas.GetLeft(button);
+                _originalTop = Canvas.GetTop(button);
                 // Canvas.GetLeft/GetTop give NaN when they were never set. Dropped clips are
                 // placed with Margin, so their position starts from 0, with the margin still
                 // applied on top.
