@@ -234,8 +234,7 @@ namespace PCAudioMixer
                         // selected files are not added.
                         break;
                     }
-                    ListViewItem element1 = this.getListViewItem(fileName, AMFilePath);
-                    lstParent.Items.Add(element1);
+                    lstParent.Items.Add(this.getListViewItem(fileName, AMFilePath));
                     // count goes into the item and button names, so it has to rise as items are
                     // added. lblRemove lowers it again, so names can repeat.
                     count++;
@@ -246,8 +245,6 @@ namespace PCAudioMixer
         {
 
             AMButton newAM = new AMButton();
-            String newputtext = audioFileName;
-            newputtext = newputtext.Trim();
             newAM.fileFullName = audioFilePath;
             newAM.Height = 30;
             newAM.Width = 180;
@@ -262,7 +259,7 @@ namespace PCAudioMixer
             ImageBrush iconFill = new ImageBrush();
             iconFill.ImageSource = imageSource;
             newAM.BorderThickness = new Thickness(0);
-            newAM.ToolTip = newputtext;
+            newAM.ToolTip = audioFileName.Trim();
 
             StackPanel sP = new StackPanel();
             sP.Orientation = System.Windows.Controls.Orientation.Horizontal;
@@ -351,8 +348,7 @@ namespace PCAudioMixer
             _lstParent = (ListView)musicLibrary.Children[musicLibrary.Children.IndexOf(lstParent)];
             musicLibrary.Children.Remove(_lstParent);
             brush = brdElement.Background;
-            SolidColorBrush elementBor = new SolidColorBrush(Color.FromArgb(255, 74, 105, 33));
-            musicLibrary.Background = elementBor;
+            musicLibrary.Background = new SolidColorBrush(Color.FromArgb(255, 74, 105, 33));
             musicLibrary.Children.Add(lblInformations);
         }
 
@@ -376,7 +372,6 @@ namespace PCAudioMixer
                 AMButton button = elem as AMButton;
                 if (button != null)
                 {
-                    Object content = button.Content;
                     Point lp = button.TranslatePoint(new Point(0, 0), AMCanvas);
                     // A clip is taken to cover the 30-pixel band below its top edge, which matches
                     // the fixed clip height of 30. The new clip overlaps when its own band meets
@@ -929,7 +924,6 @@ namespace PCAudioMixer
             Point currentPosition = Mouse.GetPosition(AMCanvas);
             _overlayElement.LeftOffset = currentPosition.X - _startPoint.X;
             _overlayElement.TopOffset = currentPosition.Y - _startPoint.Y;
-            Point helpOffsetPoint = getUILocation(_overlayElement, AMCanvas);
             
             // When the dragged clip comes within about 130 pixels of the right edge, the canvas
             // and the ruler each grow by one clip width, so there is always room to the right.
