@@ -810,7 +810,6 @@ namespace PCAudioMixer
         }
 
         #region DRAG_DROP
-        // 1 
         // Create a private member in our window class to track whether or not a drag is taking place, 
         // the point from which the drag started, 
         // a reference to the original element. 
@@ -823,7 +822,7 @@ namespace PCAudioMixer
         UIElement _originalElement;
         SimpleCircleAdorner _overlayElement = null;
 
-        // 2 Add the event handler for each element capture the initial position of the item in PreviewMouseLeftButtonDown
+        // Add the event handler for each element capture the initial position of the item in PreviewMouseLeftButtonDown
         // The PreviewMouseLeftButtonDown event is special because handling it halts the normal behavior of the event. 
         // The normal behavior of a mouse down on an item is to pass it to the actual application, but we want to allow users to click on these items in our scenario, 
         // so we need a notification of a mouse event without absorbing it, preventing the normal window behaviors. 
@@ -854,7 +853,7 @@ namespace PCAudioMixer
 
         void DragFinished(bool cancelled)
         {
-            // 12 Ensure you can no longer move, release the mouse capture, and remove the adorner to stop the drag
+            // Ensure you can no longer move, release the mouse capture, and remove the adorner to stop the drag
             Mouse.Capture(null);
             // The adorner exists only after DragStarted, so a press and release without enough
             // movement just clears the flags.
@@ -872,14 +871,14 @@ namespace PCAudioMixer
                 }
                 _overlayElement = null;
             }
-            // 13 Stop tracking the mouse.
+            // Stop tracking the mouse.
             _isDragging = false;
             _isDown = false;
         }
 
         void AMCanvas_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            // 7 Check the mouse is down and start a drag when the distance of the mouse has moved far enough
+            // Check the mouse is down and start a drag when the distance of the mouse has moved far enough
             if (_isDown)
             {
                 // Dragging starts once either axis passes the system drag distance. Until then the
@@ -894,7 +893,7 @@ namespace PCAudioMixer
             }
         }
 
-        // 8 Instantiate the adorner when the drag begins.
+        // Instantiate the adorner when the drag begins.
         void DragStarted()
         {
             AMButton button = FindAncestor<AMButton>(_originalElement);
@@ -917,7 +916,7 @@ namespace PCAudioMixer
             }
         }
 
-        // 9 the position of the element remains the mouse position while the element is being dragged within the canvas, 
+        // The position of the element remains the mouse position while the element is being dragged within the canvas, 
         // using Mouse.GetPosition(AMCanvas) to keep track of where the mouse currently is.
         void DragMoved()
         {
@@ -949,7 +948,7 @@ namespace PCAudioMixer
             
         }
 
-        // 6 create a variable to track when the mouse is down, another to capture the current mouse position relative to the Canvas. 
+        // Create a variable to track when the mouse is down, another to capture the current mouse position relative to the Canvas. 
         // And also one to capture the top-level UI element we are dragging:
         void AMCanvas_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
